@@ -28,8 +28,8 @@ public class Slimer : MonoBehaviour
     public Camera MainCamera;
     public GameObject MainUI;
 
-    public int xmax = 24;
-    public int ymax = 24;
+    public int xmax = 25;
+    public int ymax = 25;
     public float physicsSpeed = 0.25f;
     public float relativeMovementConstraint = 0.1f;
     public bool isFixedDuringSwipe = true;
