@@ -429,7 +429,7 @@ namespace UnityEngine
         public Vector2 mainTextureOffset;
         public Vector2 mainTextureScale = Vector2.one;
         public int renderQueue;
-        public Dictionary<string, string> tags = new Dictionary<string, string>();
+        Dictionary<string, string> tags = new Dictionary<string, string>();
 
         public void SetOverrideTag(string tag, string value) => tags[tag] = value;
 
