@@ -127,13 +127,14 @@ public class ProductTester
     // GetTestSummaryString
     //
     // Returns a concise listing of all
-    // test names and variants.
+    // test names and variants, or of
+    // every test when none were given.
     //
     //====================================
     public string GetTestSummaryString()
     {
         var parts = new List<string>();
-        foreach(ProdTestType t in ActiveTests)
+        foreach(ProdTestType t in ActiveTests ?? test.Keys.ToArray())
         {
             parts.Add(shortNames[t] + "-" + test[t]);
         }

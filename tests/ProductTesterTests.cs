@@ -48,5 +48,6 @@ public class ProductTesterTests
         new ProductTester().ActivateAll();
         var tester = new ProductTester(new[] { ProdTestType.IncreasedAds01 });
         Assert.Equal("Ads-1", tester.GetTestSummaryString());
+        Assert.Equal("Ads-1", new ProductTester().GetTestSummaryString());
     }
 }
