@@ -14,7 +14,7 @@ public class ScaleChildrenByHeight : MonoBehaviour
 
     /// <summary>
     /// Scales each child to this height, using the child's own rect height. A child with zero
-    /// height gets an infinite scale.
+    /// height keeps its scale.
     /// </summary>
     void Update()
     {
@@ -24,7 +24,7 @@ public class ScaleChildrenByHeight : MonoBehaviour
             foreach (Transform tx in transform)
             {
                 RectTransform ctx = tx.GetComponent<RectTransform>();
-                if (ctx == null)
+                if (ctx == null || ctx.rect.height == 0)
                 {
                     continue;
                 }
