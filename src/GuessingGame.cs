@@ -30,6 +30,7 @@ public class GuessingGame : MonoBehaviour
 
     bool isGuessActive = false;
     string guessStatus;
+    int prevFrameRate;
 
     /// <summary>
     /// Panels are hidden here, in Awake, so they never show for a frame before Init turns them on.
@@ -155,7 +156,8 @@ public class GuessingGame : MonoBehaviour
         slimer.Bowl.SetActive(true);
 
         // Caps the frame rate during the round. The reveal timing follows Time.deltaTime, but the
-        // spiral follows the frame count.
+        // spiral follows the frame count. The previous rate comes back when the round ends.
+        prevFrameRate = Application.targetFrameRate;
         Application.targetFrameRate = 30;
         isGuessActive = true;
         slimer.DisableMainUI();
@@ -308,6 +310,12 @@ public class GuessingGame : MonoBehaviour
         }
 
         isGuessActive = false;
+        Application.targetFrameRate = prevFrameRate;
+        // The round's material and texture copies are dropped; the slime's own material comes
+        // back right after.
+        Material guessMat = GetComponent<Renderer>().material;
+        Destroy(guessMat.mainTexture);
+        Destroy(guessMat);
         MainPanel.SetActive(false);
         slimer.Bowl.SetActive(false);
         return true;
@@ -342,6 +350,7 @@ public class GuessingGame : MonoBehaviour
             finalTx.SetPixels(finalPixels);
             TextureScaler.scale(finalTx, 256, 256, false, false, FilterMode.Trilinear);
             finalPixels = finalTx.GetPixels();
+            Destroy(finalTx);
 
             Renderer rend = GetComponent<Renderer>();
             Texture2D guessTx = (Texture2D)rend.material.mainTexture;
