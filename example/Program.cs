@@ -15,7 +15,7 @@ public static class Host
     public static void Main()
     {
         Scene.Load();
-        Debug.Log("Product tests: " + new ProductTester((ProdTestType[])Enum.GetValues(typeof(ProdTestType))).GetTestSummaryString());
+        Debug.Log("Product tests: " + new ProductTester().GetTestSummaryString());
         string line;
         while ((line = Console.ReadLine()) != null)
         {
