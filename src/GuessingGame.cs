@@ -16,8 +16,7 @@ public class GuessingGame : MonoBehaviour
     /// </summary>
     const int MAX_AVAILABLE_GUESSES = 1;
     /// <summary>
-    /// Minutes needed to earn one guess; CreditGuess and ChargeGuess use the literal 20, so keep
-    /// them in step with this.
+    /// Minutes needed to earn one guess.
     /// </summary>
     const int GUESS_MINUTES = 20;
 
@@ -246,7 +245,7 @@ public class GuessingGame : MonoBehaviour
     /// </summary>
     public void CreditGuess()
     {
-        LastGuessTime = LastGuessTime.AddMinutes(-20);
+        LastGuessTime = LastGuessTime.AddMinutes(-GUESS_MINUTES);
     }
 
     /// <summary>
@@ -256,11 +255,11 @@ public class GuessingGame : MonoBehaviour
     void ChargeGuess()
     {
         var now = System.DateTime.UtcNow;
-        if (LastGuessTime < now.AddMinutes(-20))
+        if (LastGuessTime < now.AddMinutes(-GUESS_MINUTES))
         {
-            LastGuessTime = now.AddMinutes(-20);
+            LastGuessTime = now.AddMinutes(-GUESS_MINUTES);
         }
-        LastGuessTime = LastGuessTime.AddMinutes(20);
+        LastGuessTime = LastGuessTime.AddMinutes(GUESS_MINUTES);
     }
 
     public void OnGuessDiscovered(float hue, float guessHue)
