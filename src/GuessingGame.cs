@@ -93,9 +93,9 @@ public class GuessingGame : MonoBehaviour
         // Which of the first two buttons shows the correct colour; the other buttons all show the
         // wrong one.
         int cguess = Random.Range(0, 2);
-        for (int ix = 0; ix < guessColors.transform.childCount; ix++)
+        for (int ix = 0; ix < guessColors.childCount; ix++)
         {
-            Button button = guessColors.transform.GetChild(ix).GetComponent<Button>();
+            Button button = guessColors.GetChild(ix).GetComponent<Button>();
             if (button == null)
             {
                 continue;
@@ -182,9 +182,9 @@ public class GuessingGame : MonoBehaviour
     public void OnGuessMade(Image imageCorrect, Image imageGuess)
     {
         Transform guessColors = GameUtils.FindDeepChild(MainPanel, "GuessColors").transform;
-        for (int ix = 0; ix < guessColors.transform.childCount; ix++)
+        for (int ix = 0; ix < guessColors.childCount; ix++)
         {
-            Button button = guessColors.transform.GetChild(ix).GetComponent<Button>();
+            Button button = guessColors.GetChild(ix).GetComponent<Button>();
             if (button == null)
             {
                 continue;
@@ -443,8 +443,6 @@ public class GuessingGame : MonoBehaviour
 
                     int px = Mathf.RoundToInt((txWidth - 1) * xprogress);
                     int py = Mathf.RoundToInt((txHeight - 1) * yprogress);
-                    Vector3 dv = leanFinger.GetDeltaWorldPosition(0, null).normalized * 4;
-                    dv.z = 0;
 
                     // Painting starts only after INIT_DURATION seconds of stirring. Opacity stays
                     // 0 until the last sixth of the fade, then rises from 0 to 1. For example, 5/6
