@@ -39,7 +39,7 @@ public class ProductTester
         InitTest(ProdTestType.IncreasedAds01, "Ads", 98, 2, 0);
 
         // Ensure all tests have been initialized
-        foreach (ProdTestType k in (ProdTestType[])Enum.GetValues(typeof(ProdTestType)))
+        foreach (ProdTestType k in Enum.GetValues(typeof(ProdTestType)))
         {
             if (!test.ContainsKey(k))
             {
